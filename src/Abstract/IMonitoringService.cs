@@ -89,3 +89,7 @@ public interface IMonitoringService
     public void RecordDuration(string name, TimeSpan timeSpan, (string name, object? value)[]? tags = null) => 
         RecordDuration(name, timeSpan, null, tags, null);
 }
+
+public interface IMonitoringService<TMonitoring> : IMonitoringService
+{
+}
