@@ -28,11 +28,8 @@ monitoring.RecordCounter("orders", 1, [("region", "north")]);
 monitoring.RecordDuration("checkout", TimeSpan.FromMilliseconds(250), "ms", null, "Time to check out");
 MonitoringServiceFactory.GetInstance<ConsoleSink>().LogWarning("Logged under the type's name");
 
-PrintAttributes(new { UserName = "ada", Response = new { Id = 5, Status = "ok" } }.GetObjectLogAttributes());
-PrintAttributes("not json".GetObjectLogAttributes());
-
-static void PrintAttributes(IDictionary<string, object?> attributes) =>
-    Console.WriteLine($"attributes: {string.Join(", ", attributes.Select(a => $"{a.Key}={a.Value}"))}");
+ConsoleSink.Print("object attributes", new { UserName = "ada", Response = new { Id = 5, Status = "ok" } }.GetObjectLogAttributes());
+ConsoleSink.Print("text attributes", "not json".GetObjectLogAttributes());
 
 class ConsoleSink : IMonitoringServiceSink
 {
@@ -52,6 +49,6 @@ class ConsoleSink : IMonitoringServiceSink
     public void ConfigureForServices(IServiceCollection services) { }
     public void ConfigureForBuiltServices(IServiceProvider provider) { }
 
-    private static void Print(string text, IDictionary<string, object?> values) =>
+    public static void Print(string text, IDictionary<string, object?> values) =>
         Console.WriteLine($"{text} {{{string.Join(", ", values.Select(v => $"{v.Key}={v.Value}"))}}}");
 }
