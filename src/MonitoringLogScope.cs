@@ -19,22 +19,25 @@ public static class MonitoringLogContext
 
     public static IDisposable PushProperty(string key, object value)
     {
-        // Each scope snapshots the whole dictionary and Dispose swaps the snapshot back in.
+        // Each scope gives this flow a copy of the context, so other flows sharing the old one
+        // are untouched, and Dispose puts the old one back.
         // Dispose scopes in reverse order, or an outer scope's keys can reappear.
-        var originalProperties = new Dictionary<string, object>(Current.AdditionalProperties);
+        var originalContext = Current;
+        Current = new() { AdditionalProperties = new Dictionary<string, object>(originalContext.AdditionalProperties) };
         // An existing key is overwritten here, and its old value returns on Dispose.
         Current.AdditionalProperties[key] = value;
-        return new DisposableScope(() => Current.AdditionalProperties = originalProperties);
+        return new DisposableScope(() => Current = originalContext);
     }
 
     public static IDisposable PushProperties((string key, object value)[] properties)
     {
-        var originalProperties = new Dictionary<string, object>(Current.AdditionalProperties);
+        var originalContext = Current;
+        Current = new() { AdditionalProperties = new Dictionary<string, object>(originalContext.AdditionalProperties) };
         foreach (var property in properties)
         {
             Current.AdditionalProperties[property.key] = property.value;
         }
-        return new DisposableScope(() => Current.AdditionalProperties = originalProperties);
+        return new DisposableScope(() => Current = originalContext);
     }
 
     class DisposableScope: IDisposable

@@ -19,10 +19,10 @@ public static class ObjectLogExtensions
             // A JSON "null" document deserializes to null and becomes an empty dictionary. Values
             // are JsonElement instances.
             logAttributes = jsonStr.IsValidStr() ? JsonSerializer.Deserialize<Dictionary<string, object?>>(jsonStr) ?? [] : [];
-            if (logAttributes.TryGetValue("response", out var response)) {
+            if (logAttributes.TryGetValue("response", out var response) && response is JsonElement { ValueKind: JsonValueKind.Object or JsonValueKind.String }) {
                 // JsonElement.ToString gives the raw JSON for an object and the text for a string.
                 // A "response" given either as an object or as a JSON string is flattened one
-                // level. {"response":{"id":5}} gives "response.id"=5.
+                // level. {"response":{"id":5}} gives "response.id"=5. Any other response stays.
                 var responseStr = response!.ToString()!;
                 logAttributes.Remove("response");
                 var responseLogAttributes = responseStr.IsValidStr() ? JsonSerializer.Deserialize<Dictionary<string, object?>>(responseStr) ?? [] : [];

@@ -149,6 +149,11 @@ public class MonitoringTests(MonitoringFixture fixture) : IClassFixture<Monitori
             Assert.Equal(Attributes("Step", ("key", "outer")), LoggedAttributes());
         }
         Assert.Equal(Attributes("Step"), LoggedAttributes());
+
+        // A scope pushed in another flow, after this flow has read the context, is not seen here.
+        var otherFlow = Task.Run(() => MonitoringLogContext.PushProperty("request", 1)).Result;
+        Assert.Equal(Attributes("Step"), LoggedAttributes());
+        otherFlow.Dispose();
     }
 
     [Fact]
