@@ -62,7 +62,7 @@ public class MonitoringService : IMonitoringService
         {
             // Unit and description are passed through even when null, despite the sink's
             // non-nullable parameters.
-            sink.RecordCounter(name, value, unit!, tagsDict!, description!);
+            sink.RecordCounter(name, value, unit!, tagsDict, description!);
         }
     }
 
@@ -76,7 +76,7 @@ public class MonitoringService : IMonitoringService
         }
         foreach (var sink in _options.GetSinks())
         {
-            sink.RecordDuration(name, timeSpan, unit!, tagsDict!, description!);
+            sink.RecordDuration(name, timeSpan, unit!, tagsDict, description!);
         }
     }
 
@@ -109,7 +109,7 @@ public class MonitoringService : IMonitoringService
         foreach (var sink in _options.GetSinks())
         {
             // Every sink receives the same dictionary instance.
-            sink.Log(context, logLevel, updatedAttributes!, message, messageArgs);
+            sink.Log(context, logLevel, updatedAttributes, message, messageArgs);
         }
     }
 
@@ -124,7 +124,7 @@ public class MonitoringService : IMonitoringService
         }
         foreach (var sink in _options.GetSinks())
         {
-            sink.AddTraceEvent(context, message, tagsDict!);
+            sink.AddTraceEvent(context, message, tagsDict);
         }
     }
 
@@ -137,7 +137,7 @@ public class MonitoringService : IMonitoringService
         }
         foreach (var sink in _options.GetSinks())
         {
-            sink.AddTraceTags(tagsDict!);
+            sink.AddTraceTags(tagsDict);
         }
     }
 
@@ -161,7 +161,7 @@ public class MonitoringService : IMonitoringService
         
         foreach (var sink in _options.GetSinks())
         {
-            sink.LogException(context, exception, updatedAttributes!);
+            sink.LogException(context, exception, updatedAttributes);
         }
     }
 }

@@ -29,6 +29,6 @@ internal class NullMonitoringService : IMonitoringService
 /// <summary>
 /// Lets the factory hand out a no-op for the generic interface as well.
 /// </summary>
-internal class NullMonitoringService<TMonitoring> : NullMonitoringService, Abstract.IMonitoringService<TMonitoring>
+internal class NullMonitoringService<TMonitoring> : NullMonitoringService, IMonitoringService<TMonitoring>
 {
 }

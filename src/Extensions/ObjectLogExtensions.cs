@@ -23,7 +23,7 @@ public static class ObjectLogExtensions
                 // JsonElement.ToString gives the raw JSON for an object and the text for a string.
                 // A "response" given either as an object or as a JSON string is flattened one
                 // level. {"response":{"id":5}} gives "response.id"=5. Any other response stays.
-                var responseStr = response!.ToString()!;
+                var responseStr = response.ToString()!;
                 logAttributes.Remove("response");
                 var responseLogAttributes = responseStr.IsValidStr() ? JsonSerializer.Deserialize<Dictionary<string, object?>>(responseStr) ?? [] : [];
                 foreach (var logAttLoop in responseLogAttributes)
@@ -43,7 +43,7 @@ public static class ObjectLogExtensions
                 {"failedParseReason", ex.Message }
             };
         }
-        return logAttributes!;
+        return logAttributes;
     }
 
     public static Dictionary<string, object?> GetObjectLogAttributes(this object obj)
